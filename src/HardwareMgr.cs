@@ -84,7 +84,7 @@ public class HardwareMgr : MonoBehaviour
         }
         catch (Exception ex)
         {
-            Debug.Log(ex.Message);
+            UnityEngine.Debug.Log(ex.Message);
             return "unknow";
         }
     }

@@ -1,6 +1,4 @@
 using BelnoTia.Common.DEncrypt;
-using BelnoTia.Common.Draw3D;
-using BelnoTia.Common.FileOperate;
 using LitJson;
 using System.Collections;
 using System.Collections.Generic;

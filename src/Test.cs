@@ -1,4 +1,3 @@
-using BelnoTia.Common.Info;
 using System.Net.NetworkInformation;
 using UnityEngine;
 

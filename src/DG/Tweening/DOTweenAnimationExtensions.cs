@@ -2,7 +2,6 @@ using System;
 using UnityEngine;
 using UnityEngine.Events;
 using DG.Tweening;
-using DG.Tweening.Core.Enums;
 
 namespace DG.Tweening
 {
