@@ -162,9 +162,7 @@ public class ClassInfoMgr : MonoBehaviour
                 int isAuthor = local.IsAuthorization;
                 local.IsAuthorization = info.IsAuthorization;
                 local.PlatformName = info.PlatformName;
-                // Unlike new courses, the introduction is stored without stripping carriage
-                // returns and spaces.
-                local.Introduction = info.Introduction;
+                local.Introduction = info.Introduction.Replace("\r", string.Empty).Replace(" ", string.Empty);
                 local.ImageUrl = info.ImageUrl;
                 local.DownUrl = info.DownUrl;
                 local.ExamUrl = info.ExamUrl;
@@ -173,9 +171,9 @@ public class ClassInfoMgr : MonoBehaviour
                 {
                     if (info.VersionNum != null)
                     {
-                        // Versions are compared as ordinal strings, so "10" sorts below "9"; a
-                        // null local version never triggers an update.
-                        if (local.VersionNum != null && info.VersionNum.CompareTo(local.VersionNum) > 0)//有更新
+                        // Versions are compared as versions, so 1.10 is newer than 1.9; a null local
+                        // version never triggers an update.
+                        if (local.VersionNum != null && new Version(info.VersionNum).CompareTo(new Version(local.VersionNum)) > 0)//有更新
                         {
                             local.VersionNum = info.VersionNum;
 

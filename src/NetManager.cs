@@ -31,7 +31,7 @@ public class NetManager : MonoSingleton<NetManager>
     /// </summary>
     public void Login(string userName, string passWord, int classid, string Version, Func<string, string, IEnumerator> callback, string remark = "")
     {
-        string str = string.Format("UserName:\"{0}\",\"Password\":\"{1}\",\"Platform\":{2},\"VersionNum\":\"{3}\",\"MAC\":\"{4}\",\"CPU\":\"{5}\",\"Mainboard\":\"{6}\",\"GraphicsCard\":\"{7}\",\"DiskId\":\"{8}\",\"MemoryCapacity\":\"{9}\",\"OSName\":\"{10}\",\"Ip\":\"{11}\"",
+        string str = string.Format("\"UserName\":\"{0}\",\"Password\":\"{1}\",\"Platform\":{2},\"VersionNum\":\"{3}\",\"MAC\":\"{4}\",\"CPU\":\"{5}\",\"Mainboard\":\"{6}\",\"GraphicsCard\":\"{7}\",\"DiskId\":\"{8}\",\"MemoryCapacity\":\"{9}\",\"OSName\":\"{10}\",\"Ip\":\"{11}\"",
             userName,
             passWord, classid, Version, HardwareMgr.hardwareInfo.sMac, HardwareMgr.hardwareInfo.sCPU, HardwareMgr.hardwareInfo.sMainBoard, HardwareMgr.hardwareInfo.sDiscreteGraphics,
             HardwareMgr.hardwareInfo.sHardDisk, HardwareMgr.hardwareInfo.sMemoryDisk, HardwareMgr.hardwareInfo.sOperateSystem, HardwareMgr.hardwareInfo.sIP);

@@ -313,6 +313,11 @@ namespace UnityEngine
             return gameObject.GetComponent<T>();
         }
 
+        public T[] GetComponents<T>()
+        {
+            return gameObject.components.FindAll(c => c is T).ConvertAll(c => (T)(object)c).ToArray();
+        }
+
         public T[] GetComponentsInChildren<T>()
         {
             return gameObject.GetComponentsInChildren<T>();
