@@ -1,9 +1,16 @@
+extern alias server;
+using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
 using System.Text;
 using ICSharpCode.SharpZipLib.Zip;
+using System.Net;
+using System.Net.Http;
+using Newtonsoft.Json.Linq;
+using UnityEngine;
 using Xunit;
+using static Launcher;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
@@ -110,6 +117,66 @@ public class RuleTests
         recorder = new Recorder();
         new ZipUtility().UnzipFile(zip, dir + "/out/", null, recorder);
         Assert.Equal(new[] { "finished False" }, recorder.calls);
+    }
+
+    [Fact]
+    public void MergeDropsLostAndRemovedCoursesAndStripsIntroductions()
+    {
+        using (Launcher launcher = new Launcher())
+        {
+            launcher.Download(101);
+            string folder = Course(101).ClassOpenPath;
+            launcher.Edit(data => data["Courses"].AsArray().RemoveAt(2));
+            EngineLoop.LoadScene("StartScene");
+            Until(() => Active(Form + "btnLogin"));
+            EngineLoop.Frame();
+            Run("type " + Form + "UserName student");
+            Run("type " + Form + "Password 123456");
+            Run("click " + Form + "btnLogin");
+            Until(() => Active(Items + "102"));
+
+            Assert.Equal(ClassItemState.无权限, Course(101).state);
+            Assert.False(Directory.Exists(folder + "data"));
+            Assert.Equal("搭建串联与并联电路，\n测量电流和电压。", Course(101).Introduction);
+            Assert.Null(Course(103));
+            Assert.False(Directory.Exists(FileMgr.Instance.GetClassCachePath() + "人体解剖"));
+            Assert.Equal(2, JArray.Parse(FileMgr.Instance.GetConfigInfo()).Count);
+        }
+    }
+
+    [Fact]
+    public void AFailedRequestAnswersCodeMinusOneWithItsError()
+    {
+        using (new Launcher())
+        {
+            Until(() => Active(Form + "btnLogin"));
+            HttpClient.DefaultProxy = new WebProxy("http://127.0.0.1:1");
+            string answer = null;
+            IEnumerator Keep(string json, string remark)
+            {
+                answer = json;
+                yield break;
+            }
+            NetManager.Instance.CheckVersion(GlobalParamet.nClassID, GlobalParamet.sVersion, Keep);
+            Until(() => answer != null);
+            Assert.Equal("-1", JObject.Parse(answer)["Code"].ToString());
+            Assert.Equal("Cannot connect to destination host", JObject.Parse(answer)["Msg"].ToString());
+        }
+    }
+
+    [Fact]
+    public void LoginViewRefusesAnEmptyNameOrPassword()
+    {
+        using (new Launcher())
+        {
+            Until(() => Active(Form + "btnLogin"));
+            Run("click " + Form + "btnLogin");
+            Assert.Equal("用户名不能为空!", Text(Form + "Tip"));
+            Run("type " + Form + "UserName student");
+            Run("click " + Form + "btnLogin");
+            Assert.Equal("密码不能为空!", Text(Form + "Tip"));
+            Assert.False(Active("Canvas/LoginView/Warning"));
+        }
     }
 
     static void Add(ZipArchive archive, string name, string text)
