@@ -220,6 +220,8 @@ public class JobTests
 
             Run("click " + Bottom + "Loading/togPause");
             Until(() => Course(101).state == ClassItemState.已下载);
+            byte[] served = new HttpClient().GetByteArrayAsync(Course(101).DownUrl).Result;
+            Assert.Equal(served.Length, Course(101).dlHandle.downedLength);
             Assert.Equal(content, File.ReadAllBytes(Course(101).ClassOpenPath + "big.bin"));
         }
     }
