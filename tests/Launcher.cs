@@ -116,6 +116,7 @@ public class Launcher : IDisposable
         Run("click " + Form + "btnLogin");
         Run("click Canvas/LoginView/Warning/btnYes");
         Until(() => Active(Items + "103"));
+        EngineLoop.Frame();
     }
 
     public void Download(int platform)
