@@ -38,11 +38,6 @@ namespace UnityEngine
             this.y = y;
             this.z = z;
         }
-
-        public override string ToString()
-        {
-            return string.Format("({0:0.00}, {1:0.00}, {2:0.00})", x, y, z);
-        }
     }
 
     public struct Rect
@@ -76,11 +71,6 @@ namespace UnityEngine
             this.g = g;
             this.b = b;
             a = 1;
-        }
-
-        public override string ToString()
-        {
-            return string.Format("RGBA({0:0.000}, {1:0.000}, {2:0.000}, {3:0.000})", r, g, b, a);
         }
     }
 
@@ -283,12 +273,9 @@ namespace UnityEngine
 
     public class Sprite : Object
     {
-        public Texture2D texture { get; private set; }
-
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot)
         {
             Sprite sprite = new Sprite();
-            sprite.texture = texture;
             sprite.name = texture.width + "x" + texture.height;
             return sprite;
         }
