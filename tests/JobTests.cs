@@ -193,6 +193,7 @@ public class JobTests
             Until(() => !File.Exists(course.ClassOpenPath + "102.zip"));
             Assert.Contains(course.ExePathName.Replace("/", "\\/"), FileMgr.Instance.GetConfigInfo().Replace("/", "\\/"));
             Assert.True(Active(Bottom + "LoadFinish"));
+            Assert.False(Active(Bottom + "Loading"));
             Assert.True(Active(Items + "102/LoadState/togLoadFinish"));
         }
     }
@@ -209,7 +210,10 @@ public class JobTests
         {
             server::CourseServer.Grant(launcher.User, 101);
             launcher.Login();
+            string[] panels = { "Loading", "LoadFinish", "UnZip", "LoadAuthority" };
+            Assert.DoesNotContain(panels, panel => Active(Bottom + panel));
             Run("click " + Items + "101");
+            Assert.Equal(new[] { "Loading" }, panels.Where(panel => Active(Bottom + panel)));
             Slider slider = Player.Find(Items + "101/LoadState/Loading/Slider").GetComponent<Slider>();
             Until(() => slider.value > 0.1f);
             Run("click " + Bottom + "Loading/togPause");

@@ -119,6 +119,10 @@ public static class Scenes
         Make<Slider>(bottom + "UnZip/Slider");
         Make<Text>(bottom + "UnZip/Info");
         Make(bottom + "LoadAuthority");
+        foreach (string panel in new[] { "Loading", "LoadFinish", "UnZip", "LoadAuthority" })
+        {
+            roots["Canvas"].Find("MainView/BottomPanel/" + panel).gameObject.SetActive(false);
+        }
 
         MainView view = Make<MainView>("Canvas/MainView");
         view.classParent = Make(center + "ClassList/Content").transform;
