@@ -121,7 +121,7 @@ public static class Scenes
         Make(bottom + "LoadAuthority");
         foreach (string panel in new[] { "Loading", "LoadFinish", "UnZip", "LoadAuthority" })
         {
-            roots["Canvas"].Find("MainView/BottomPanel/" + panel).gameObject.SetActive(false);
+            Make(bottom + panel).SetActive(false);
         }
 
         MainView view = Make<MainView>("Canvas/MainView");

@@ -48,7 +48,7 @@ public class CourseServer
         {
             string zip = Path.Combine(zipDir, course["Platform"] + ".zip");
             // Entry names in GB2312, as a Chinese Windows zip tool writes them.
-            ZipFile.CreateFromDirectory(server.CoursePath(course, "Folder"), zip, CompressionLevel.Optimal, false, Encoding.GetEncoding("gb2312"));
+            ZipFile.CreateFromDirectory(server.DataFolder(course["Folder"].ToString()), zip, CompressionLevel.Optimal, false, Encoding.GetEncoding("gb2312"));
             server.zips[course["Platform"].ToString()] = zip;
         }
         WebApplicationBuilder builder = WebApplication.CreateSlimBuilder();
@@ -66,9 +66,10 @@ public class CourseServer
         return JsonNode.Parse(File.ReadAllText(dataPath));
     }
 
-    string CoursePath(JsonNode course, string field)
+    // A path relative to data.json's folder.
+    string DataFolder(string path)
     {
-        return Path.Combine(Path.GetDirectoryName(Path.GetFullPath(dataPath)), course[field].ToString());
+        return Path.Combine(Path.GetDirectoryName(Path.GetFullPath(dataPath)), path);
     }
 
     async Task Handle(HttpContext context)
@@ -168,7 +169,7 @@ public class CourseServer
         string file;
         if (name.EndsWith(".png"))
         {
-            file = Path.Combine(Path.GetDirectoryName(Path.GetFullPath(dataPath)), "courses", "blank.png");
+            file = DataFolder("courses/blank.png");
         }
         else if (!zips.TryGetValue(Path.GetFileNameWithoutExtension(name), out file))
         {

@@ -39,21 +39,21 @@ namespace UnityEngine.Networking
             }
         }
 
-        protected virtual byte[] GetData()
+        protected internal virtual byte[] GetData()
         {
             return null;
         }
 
-        protected virtual bool ReceiveData(byte[] data, int dataLength)
+        protected internal virtual bool ReceiveData(byte[] data, int dataLength)
         {
             return true;
         }
 
-        protected virtual void ReceiveContentLength(int contentLength)
+        protected internal virtual void ReceiveContentLength(int contentLength)
         {
         }
 
-        protected virtual void CompleteContent()
+        protected internal virtual void CompleteContent()
         {
         }
 
@@ -65,39 +65,19 @@ namespace UnityEngine.Networking
         public void Dispose()
         {
         }
-
-        internal byte[] Data()
-        {
-            return GetData();
-        }
-
-        internal void Receive(byte[] data, int length)
-        {
-            ReceiveData(data, length);
-        }
-
-        internal void ContentLength(int length)
-        {
-            ReceiveContentLength(length);
-        }
-
-        internal void Complete()
-        {
-            CompleteContent();
-        }
     }
 
     public class DownloadHandlerBuffer : DownloadHandler
     {
         MemoryStream buffer = new MemoryStream();
 
-        protected override bool ReceiveData(byte[] data, int dataLength)
+        protected internal override bool ReceiveData(byte[] data, int dataLength)
         {
             buffer.Write(data, 0, dataLength);
             return true;
         }
 
-        protected override byte[] GetData()
+        protected internal override byte[] GetData()
         {
             return buffer.ToArray();
         }
@@ -179,7 +159,7 @@ namespace UnityEngine.Networking
                             responseCode = code;
                             if (length != null && downloadHandler != null)
                             {
-                                downloadHandler.ContentLength((int)length);
+                                downloadHandler.ReceiveContentLength((int)length);
                             }
                         });
                         Stream stream = await response.Content.ReadAsStreamAsync(cancel.Token);
@@ -189,11 +169,11 @@ namespace UnityEngine.Networking
                         {
                             byte[] chunk = new byte[count];
                             Array.Copy(buffer, chunk, count);
-                            Post(() => downloadHandler?.Receive(chunk, chunk.Length));
+                            Post(() => downloadHandler?.ReceiveData(chunk, chunk.Length));
                         }
                         Post(() =>
                         {
-                            downloadHandler?.Complete();
+                            downloadHandler?.CompleteContent();
                             Finish(httpError);
                         });
                     }
@@ -288,7 +268,7 @@ namespace UnityEngine
 
         public byte[] bytes
         {
-            get { return request.downloadHandler.Data(); }
+            get { return request.downloadHandler.GetData(); }
         }
 
         public Texture2D texture
