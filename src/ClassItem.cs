@@ -27,6 +27,7 @@ public class ClassItem : MonoBehaviour, ZipUtility.UnzipCallback
     private long nZipSize = 1;
     private bool bIsUnFinish;
     private bool bIsFinish;
+    private bool bIsUnZipOk;
 
     private Thread thread;
 
@@ -78,7 +79,7 @@ public class ClassItem : MonoBehaviour, ZipUtility.UnzipCallback
                     bIsFinish = true;
 
                     ClassItemLocalInfo item = ClassInfoMgr.GetClassInfoByPlatformID(int.Parse(sName));
-                    item.state = ClassItemState.已下载;
+                    item.state = bIsUnZipOk ? ClassItemState.已下载 : ClassItemState.未下载;
                     SetState(item.state);
 
                     if (currItem == this)
@@ -452,6 +453,9 @@ public class ClassItem : MonoBehaviour, ZipUtility.UnzipCallback
 
     private void OnComplete(string path)
     {
+        thread = null;
+        bIsUnZipStart = bIsUnFinish = bIsFinish = false;
+        nCurrUnZipSize = 1;
         ClassItemLocalInfo item = ClassInfoMgr.GetClassInfoByPlatformID(int.Parse(sName));
         item.state = ClassItemState.解压中;
         item.ClassCachePathName = path;
@@ -504,10 +508,8 @@ public class ClassItem : MonoBehaviour, ZipUtility.UnzipCallback
     }
     public void OnFinished(bool _result)
     {
-        if (_result)
-        {
-            bIsUnFinish = true;
-        }
+        bIsUnZipOk = _result;
+        bIsUnZipStart = bIsUnFinish = true;
     }
     public void OnTotalSize(long nSize)
     {

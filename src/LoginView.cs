@@ -5,6 +5,7 @@ using UnityEngine.UI;
 using DG.Tweening;
 using LitJson;
 using UnityEngine.SceneManagement;
+using BelnoTia.Common.DEncrypt;
 
 public class LoginView : MonoBehaviour
 {
@@ -93,7 +94,7 @@ public class LoginView : MonoBehaviour
     void Start()
     {
         string sUserName = PlayerPrefs.GetString(GlobalParamet.sRegUserName);
-        string sPassWord = PlayerPrefs.GetString(GlobalParamet.sRegPassword);
+        string sPassWord = AesManagedHelper.DecryptAES3D(PlayerPrefs.GetString(GlobalParamet.sRegPassword));
         if (sUserName != null && sUserName != string.Empty)
         {
             userName.text = sUserName;
@@ -203,7 +204,7 @@ public class LoginView : MonoBehaviour
                 PlayerPrefs.SetString(GlobalParamet.sRegUserName, userName.text);
                 if (GetRegeditState(GlobalParamet.sRegRememberPassword, "1"))
                 {
-                    PlayerPrefs.SetString(GlobalParamet.sRegPassword, passWord.text);
+                    PlayerPrefs.SetString(GlobalParamet.sRegPassword, AesManagedHelper.EncryptAES3D(passWord.text));
                 }
                 else {
                     PlayerPrefs.SetString(GlobalParamet.sRegPassword, string.Empty);

@@ -67,7 +67,7 @@ public class JobTests
     {
         using (Launcher launcher = new Launcher())
         {
-            PlayerPrefs.SetString(GlobalParamet.sRegPassword, "secret");
+            PlayerPrefs.SetString(GlobalParamet.sRegPassword, AesManagedHelper.EncryptAES3D("secret"));
             PlayerPrefs.SetString(GlobalParamet.sRegRememberPassword, "1");
             PlayerPrefs.SetString(GlobalParamet.sRegUserName, "saved");
             Until(() => Active(Form + "btnLogin"));
@@ -111,9 +111,12 @@ public class JobTests
             Until(() => Text(Form + "Tip") == "网络连接错误！ 0");
             HttpClient.DefaultProxy = proxy;
 
+            Run("click " + Form + "SavePassword");
             launcher.Login();
             Assert.Equal(launcher.User, Text(Top + "UserInfo/Text"));
             Assert.Equal(32, GameState.sKey.Length);
+            Assert.Equal("pw", AesManagedHelper.DecryptAES3D(PlayerPrefs.GetString(GlobalParamet.sRegPassword)));
+            Assert.NotEqual("pw", PlayerPrefs.GetString(GlobalParamet.sRegPassword));
         }
     }
 
@@ -186,6 +189,7 @@ public class JobTests
     {
         using (Launcher launcher = new Launcher())
         {
+            server::CourseServer.Grant(launcher.User, 101);
             launcher.Download(102);
             ClassItemLocalInfo course = Course(102);
             Assert.Equal(Path.GetFullPath(course.ClassOpenPath + "chemistry.exe"), course.ExePathName);
@@ -195,6 +199,17 @@ public class JobTests
             Assert.True(Active(Bottom + "LoadFinish"));
             Assert.False(Active(Bottom + "Loading"));
             Assert.True(Active(Items + "102/LoadState/togLoadFinish"));
+
+            // A broken download left from before fails to unzip: the course is not downloaded, the
+            // zip is gone, and the next click downloads and unzips it again.
+            Directory.CreateDirectory(Course(101).ClassOpenPath);
+            File.WriteAllText(Course(101).ClassOpenPath + "101.zip", new string('x', 40));
+            Run("click " + Items + "101");
+            Until(() => Course(101).state == ClassItemState.未下载);
+            Assert.False(File.Exists(Course(101).ClassOpenPath + "101.zip"));
+            Run("click " + Items + "101");
+            Until(() => Course(101).state == ClassItemState.已下载);
+            Assert.True(File.Exists(Course(101).ExePathName));
         }
     }
 
