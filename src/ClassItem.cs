@@ -411,6 +411,7 @@ public class ClassItem : MonoBehaviour, ZipUtility.UnzipCallback
         if (!File.Exists(info.ExePathName))
         {
             UnityEngine.Debug.Log("StartError  Path is not exist！");
+            return;
         }
         RunProcess(info.ExePathName);
     }
@@ -432,13 +433,14 @@ public class ClassItem : MonoBehaviour, ZipUtility.UnzipCallback
         {
             UnityEngine.Application.OpenURL(command);
         }
+        process.Dispose();
     }
 
     private void OnProgress(float progress)
     {
         if (currItem == this)
         {
-            string settitle = (progress * nClassSize / 1024 / 1024 - 1f).ToString("0") + "M/" + (nClassSize / 1024 / 1024).ToString("0") + "M";
+            string settitle = (progress * nClassSize / 1024 / 1024).ToString("0") + "M/" + (nClassSize / 1024 / 1024).ToString("0") + "M";
             MonoSingleton<MainView>.Instance.UpdateLoadingProgress(progress, settitle);
         }
 

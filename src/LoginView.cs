@@ -137,7 +137,7 @@ public class LoginView : MonoBehaviour
                 bIsFouce = true;
             }
         }
-        if (Input.GetKeyDown(KeyCode.KeypadEnter) || Input.GetKeyDown(KeyCode.Return))
+        if ((Input.GetKeyDown(KeyCode.KeypadEnter) || Input.GetKeyDown(KeyCode.Return)) && btnLogin.interactable)
         {
             OnClickByLogin();
         }

@@ -168,6 +168,7 @@ public class NetManager : MonoSingleton<NetManager>
                 StartCoroutine(callback(result, remark));
             }
         }
+        request.Dispose();
     }
 
     IEnumerator PostGetScrollNotice(string content, string url)
@@ -201,5 +202,6 @@ public class NetManager : MonoSingleton<NetManager>
         {
             Debug.Log(request.error + "  " + request.responseCode);
         }
+        request.Dispose();
     }
 }

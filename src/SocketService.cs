@@ -67,8 +67,8 @@ public class SocketService : MonoSingleton<SocketService>
             listClient.Add(serverSocket);
             try
             {
-                buffer = new byte[BUFFER_SIZE];
-                serverSocket.BeginReceive(buffer, 0, BUFFER_SIZE, SocketFlags.None, new AsyncCallback(Receive_Callback), serverSocket);
+                byte[] buffer = new byte[BUFFER_SIZE];
+                serverSocket.BeginReceive(buffer, 0, BUFFER_SIZE, SocketFlags.None, new AsyncCallback(ar => Receive_Callback(ar, buffer)), serverSocket);
             }
             catch (Exception ex)
             {
@@ -78,24 +78,24 @@ public class SocketService : MonoSingleton<SocketService>
         Accept();
     }
 
-    void Receive_Callback(IAsyncResult ar)
+    void Receive_Callback(IAsyncResult ar, byte[] buffer)
     {
         Socket serverSocket = (Socket)ar.AsyncState;
         int num = serverSocket.EndReceive(ar);
         if (num > 0)
         {
-            string str = Encoding.ASCII.GetString(buffer).Replace('\0', ' ').Trim();
+            string str = Encoding.ASCII.GetString(buffer, 0, num).Replace('\0', ' ').Trim();
             if (!string.IsNullOrEmpty(str))
             {
-                int id = int.Parse(str);
-                if (id == 101)
+                int id;
+                if (int.TryParse(str, out id) && id == 101)
                 {
                     Send(serverSocket, AesManagedHelper.EncryptAES3D(str + "#" + GameState.sUserName + "#" + GameState.sPassword));
                 }
             }
             try
             {
-                serverSocket.BeginReceive(buffer, 0, BUFFER_SIZE, SocketFlags.None, new AsyncCallback(Receive_Callback), serverSocket);
+                serverSocket.BeginReceive(buffer, 0, BUFFER_SIZE, SocketFlags.None, new AsyncCallback(next => Receive_Callback(next, buffer)), serverSocket);
             }
             catch (Exception ex)
             {
@@ -107,6 +107,8 @@ public class SocketService : MonoSingleton<SocketService>
         {
             //客户端主动终端时,判断接受的字节数
             Debug.Log("断开连接");
+            listClient.Remove(serverSocket);
+            serverSocket.Close();
         }
     }
 
